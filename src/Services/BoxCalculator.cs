@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Nop.Plugin.Shipping.BoxNow.Services
+{
+    public class Box
+    {
+        public string Name { get; set; }
+        public decimal Height { get; set; }
+        public decimal Width { get; set; }
+        public decimal Length { get; set; }
+
+        public Box(string name, decimal height, decimal width, decimal length)
+        {
+            Name = name;
+            Height = height;
+            Width = width;
+            Length = length;
+        }
+    }
+
+    public class BoxTem
+    {
+        public string Name { get; set; }
+        public decimal Height { get; set; }
+        public decimal Width { get; set; }
+        public decimal Length { get; set; }
+
+        public BoxTem(string name, decimal height, decimal width, decimal length)
+        {
+            Name = name;
+            Height = height;
+            Width = width;
+            Length = length;
+        }
+    }
+
+
+
+    public static class BoxCalculator
+    {
+        /// <summary>
+        /// Boxes are listed from smallest to largest height, so the first match is the smallest box
+        /// that fits.
+        /// </summary>
+        static List<Box> boxes = new List<Box>
+        {
+            new Box("Μικρό", 8, 45, 60),
+            new Box("Μεσαίο", 17, 45, 60),
+            new Box("Μεγάλο", 36, 45, 60)
+        };
+
+        public static string CalculateBoxes(List<BoxTem> items)
+        {
+
+
+
+            string s = GetSuitableBoxForAll(items);
+
+            // Writes to the console only; nothing is logged.
+            Console.WriteLine("Όλα τα αντικείμενα πρέπει να τοποθετηθούν στο " + s + " κουτί.");
+            return s;
+        }
+
+        private static string GetSuitableBoxForAll(List<BoxTem> items)
+        {
+
+
+            foreach (var currentBox in boxes)
+            {
+                if (CanItemsFitInBox(items, currentBox))
+                {
+                    return currentBox.Name;
+                }
+            }
+            // Returned both when nothing fits and for an empty item list, because an empty list
+            // yields no permutations.
+            return "κανένα διαθέσιμο κουτί";
+
+
+
+        }
+
+        /// <summary>
+        /// Fits if, for some yielded list, the summed heights stay within the box height and the
+        /// largest width and length stay within the box's width and length.
+        /// </summary>
+        private static bool CanItemsFitInBox(List<BoxTem> items, Box box)
+        {
+            // Παράγει όλες τις πιθανές μεταθέσεις των διαστάσεων κάθε αντικειμένου
+            foreach (var permutation in GetPermutations(items))
+            {
+                var totalHeight = permutation.Sum(item => item.Height);
+                var maxWidth = permutation.Max(item => item.Width);
+                var maxLength = permutation.Max(item => item.Length);
+
+                if (totalHeight <= box.Height && maxWidth <= box.Width && maxLength <= box.Length)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Yields one list per item, holding the six orientations of that item.
+        /// </summary>
+        private static IEnumerable<List<BoxTem>> GetPermutations(List<BoxTem> items)
+        {
+            foreach (var item in items)
+            {
+                yield return new List<BoxTem>
+                {
+                    new BoxTem(item.Name, item.Height, item.Width, item.Length),
+                    new BoxTem(item.Name, item.Height, item.Length, item.Width),
+                    new BoxTem(item.Name, item.Width, item.Height, item.Length),
+                    new BoxTem(item.Name, item.Width, item.Length, item.Height),
+                    new BoxTem(item.Name, item.Length, item.Height, item.Width),
+                    new BoxTem(item.Name, item.Length, item.Width, item.Height)
+                };
+            }
+        }
+
+
+    }
+}
