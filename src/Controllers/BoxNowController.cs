@@ -289,7 +289,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Controllers
                 Country = model.Country,
                 ShippingCost = model.ShippingCost,
                 FreeDeliveryThreshold = model.FreeDeliveryThreshold,
-                EnableCodPayment = model.EnableCodPayment
+                EnableCodPayment = model.EnableCodPayment,
+                Enabled = true
             };
 
             await _shippingZoneService.UpsertByCountryAsync(entity);

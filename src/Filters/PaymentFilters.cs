@@ -92,9 +92,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
                                             // methods are removed from the list entirely.
                                             paymentMethodModel.PaymentMethods.Remove(pm);
                                             // After a removal, the first remaining method is
-                                            // marked selected whenever any method is unselected,
-                                            // so the customer still has a default.
-                                            if (paymentMethodModel.PaymentMethods?.Count > 0 && paymentMethodModel.PaymentMethods.Any(c => !c.Selected))
+                                            // marked selected when none is, so the customer still
+                                            // has a default.
+                                            if (paymentMethodModel.PaymentMethods?.Count > 0 && !paymentMethodModel.PaymentMethods.Any(c => c.Selected))
                                                 paymentMethodModel.PaymentMethods.FirstOrDefault().Selected = true;
                                         }
                                         else
@@ -151,7 +151,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
                                         if (!codAllowedForZoneCountry)
                                         {
                                             paymentMethodModel.PaymentMethods.Remove(pm);
-                                            if (paymentMethodModel.PaymentMethods?.Count > 0 && paymentMethodModel.PaymentMethods.Any(c => !c.Selected))
+                                            if (paymentMethodModel.PaymentMethods?.Count > 0 && !paymentMethodModel.PaymentMethods.Any(c => c.Selected))
                                                 paymentMethodModel.PaymentMethods.FirstOrDefault().Selected = true;
                                         }
                                         else

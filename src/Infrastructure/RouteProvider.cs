@@ -5,7 +5,7 @@ using Nop.Web.Framework.Mvc.Routing;
 namespace Nop.Plugin.Shipping.BoxNow.Infrastructure
 {
     /// <summary>
-    /// Maps the locker selection endpoint and the admin licence endpoint to the checkout
+    /// Maps the locker selection endpoint and the admin licence endpoint to the BoxNow
     /// controller.
     /// </summary>
     public class RouteProvider : IRouteProvider
@@ -21,11 +21,11 @@ namespace Nop.Plugin.Shipping.BoxNow.Infrastructure
         {
             // Public route without an area, so the storefront script can post the chosen locker to
             // a fixed path.
-            endpointRouteBuilder.MapControllerRoute("setboxnowlocker", "setboxnowlocker", new { controller = "BoxNowCheckout", action = "SetBoxnowLocker" });
+            endpointRouteBuilder.MapControllerRoute("setboxnowlocker", "setboxnowlocker", new { controller = "BoxNow", action = "SetBoxnowLocker" });
             // The route name must stay unique across plugins, hence the full namespace prefix.
             endpointRouteBuilder.MapControllerRoute("Nop.Plugin.Shipping.BoxNow.GetLicence",
                         "Admin/BoxNow/GetLicence",
-                        new { controller = "BoxNowCheckout", action = "GetLicence" });
+                        new { controller = "BoxNow", action = "GetLicence" });
         }
 
         /// <summary>

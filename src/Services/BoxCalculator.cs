@@ -88,7 +88,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         /// </summary>
         private static bool CanItemsFitInBox(List<BoxTem> items, Box box)
         {
-            // Παράγει όλες τις πιθανές μεταθέσεις των διαστάσεων κάθε αντικειμένου
+            // Παράγει όλους τους πιθανούς συνδυασμούς προσανατολισμού των αντικειμένων
             foreach (var permutation in GetPermutations(items))
             {
                 var totalHeight = permutation.Sum(item => item.Height);
@@ -104,21 +104,36 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         }
 
         /// <summary>
-        /// Yields one list per item, holding the six orientations of that item.
+        /// Yields one list per way of turning the items, each list holding one orientation of every
+        /// item, so the caller can stack them.
         /// </summary>
         private static IEnumerable<List<BoxTem>> GetPermutations(List<BoxTem> items)
         {
-            foreach (var item in items)
+            if (items.Count == 0)
+                yield break;
+
+            var item = items[0];
+            var orientations = new List<BoxTem>
             {
-                yield return new List<BoxTem>
+                new BoxTem(item.Name, item.Height, item.Width, item.Length),
+                new BoxTem(item.Name, item.Height, item.Length, item.Width),
+                new BoxTem(item.Name, item.Width, item.Height, item.Length),
+                new BoxTem(item.Name, item.Width, item.Length, item.Height),
+                new BoxTem(item.Name, item.Length, item.Height, item.Width),
+                new BoxTem(item.Name, item.Length, item.Width, item.Height)
+            };
+            foreach (var orientation in orientations)
+            {
+                if (items.Count == 1)
                 {
-                    new BoxTem(item.Name, item.Height, item.Width, item.Length),
-                    new BoxTem(item.Name, item.Height, item.Length, item.Width),
-                    new BoxTem(item.Name, item.Width, item.Height, item.Length),
-                    new BoxTem(item.Name, item.Width, item.Length, item.Height),
-                    new BoxTem(item.Name, item.Length, item.Height, item.Width),
-                    new BoxTem(item.Name, item.Length, item.Width, item.Height)
-                };
+                    yield return new List<BoxTem> { orientation };
+                    continue;
+                }
+                foreach (var rest in GetPermutations(items.GetRange(1, items.Count - 1)))
+                {
+                    rest.Insert(0, orientation);
+                    yield return rest;
+                }
             }
         }
 

@@ -216,10 +216,12 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                     var deliveryResults = JsonSerializer.Deserialize<DeliveryRequestResponeDto>(response.Content);
                     var orderNote = new OrderNote
                     {
+                        OrderId = deliveryRequest.Order.Id,
                         CreatedOnUtc = DateTime.UtcNow,
                         DisplayToCustomer = true,
-                        Note = $"Δημιουργήθηκε νέα αποστολή BoxNow με Tracking Number |{deliveryResults.Parcels[0].ToString()}|"
+                        Note = $"Δημιουργήθηκε νέα αποστολή BoxNow με Tracking Number |{deliveryResults.Parcels[0].Id}|"
                     };
+                    await _orderService.InsertOrderNoteAsync(orderNote);
                     // Label download runs per parcel. A failure for one parcel only puts a message
                     // in that parcel's ParcelUrl and does not fail the delivery, which has already
                     // been created.

@@ -114,9 +114,6 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 // Null text fields become empty strings before insert, so stored zones never hold
                 // null here.
                 entity.WidgetScript = entity.WidgetScript ?? string.Empty;
-                // Any Enabled value the caller set is overwritten, so a new zone is always
-                // inserted as enabled.
-                entity.Enabled = true; // New zones are enabled by default
                 await InsertAsync(entity);
             }
             else
