@@ -180,7 +180,7 @@ namespace Nop.Web
 
             var cart = services.GetRequiredService<IRepository<ShoppingCartItem>>();
             await cart.InsertAsync(new ShoppingCartItem { CustomerId = customer.Id, ProductId = book.Id, Quantity = 2 });
-            await cart.InsertAsync(new ShoppingCartItem { CustomerId = customer.Id, ProductId = mug.Id, Quantity = 1 });
+            await cart.InsertAsync(new ShoppingCartItem { CustomerId = customer.Id, ProductId = mug.Id, Quantity = 2 });
         }
 
         /// <summary>

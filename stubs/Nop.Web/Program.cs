@@ -1,5 +1,7 @@
 // Stand-in for the shop platform's host program: registers the platform services the plug-in
 // calls, loads the plug-in from Plugins/, installs it on a fresh database and serves its pages.
+using System.Text.Encodings.Web;
+using System.Text.Unicode;
 using Nop.Core;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Directory;
@@ -26,6 +28,7 @@ if (connectionString.StartsWith("Data Source=App_Data"))
     Directory.CreateDirectory(Path.Combine(builder.Environment.ContentRootPath, "App_Data"));
 
 services.AddHttpContextAccessor();
+services.AddWebEncoders(options => options.TextEncoderSettings = new TextEncoderSettings(UnicodeRanges.All));
 services.AddScoped<DataConnectionScope>();
 services.AddScoped(typeof(IRepository<>), typeof(EntityRepository<>));
 services.AddScoped<IWebHelper, WebHelper>();
