@@ -59,8 +59,9 @@ services.AddSingleton(plugins);
 services.AddControllersWithViews().AddRazorRuntimeCompilation();
 Plugins.Register(services, builder.Configuration, plugins);
 
+Directory.CreateDirectory(Path.Combine(builder.Environment.ContentRootPath, "wwwroot", "files", "exportimport"));
+
 var app = builder.Build();
-Directory.CreateDirectory(Path.Combine(app.Environment.WebRootPath ?? Path.Combine(app.Environment.ContentRootPath, "wwwroot"), "files", "exportimport"));
 await Plugins.StartAsync(app, plugins);
 
 app.UseStaticFiles();
