@@ -21,7 +21,7 @@ using Nop.Services.Shipping;
 using Nop.Web;
 using Nop.Web.Framework.Mvc.Routing;
 
-var builder = WebApplication.CreateBuilder(args);
+var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, WebRootPath = "wwwroot" });
 var services = builder.Services;
 var connectionString = builder.Configuration.GetConnectionString("Default");
 if (connectionString.StartsWith("Data Source=App_Data"))
@@ -59,7 +59,7 @@ services.AddSingleton(plugins);
 services.AddControllersWithViews().AddRazorRuntimeCompilation();
 Plugins.Register(services, builder.Configuration, plugins);
 
-Directory.CreateDirectory(Path.Combine(builder.Environment.ContentRootPath, "wwwroot", "files", "exportimport"));
+Directory.CreateDirectory(Path.Combine(builder.Environment.WebRootPath, "files", "exportimport"));
 
 var app = builder.Build();
 await Plugins.StartAsync(app, plugins);
