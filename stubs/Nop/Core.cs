@@ -1,7 +1,6 @@
 // Stand-in for the shop platform's core API (Nop.Core): the base entity, the work context, the
 // web helper, settings and the engine context that the plug-in calls.
 using LinqToDB.Mapping;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -92,7 +91,6 @@ namespace Nop.Core.Infrastructure
     public interface INopStartup
     {
         void ConfigureServices(IServiceCollection services, IConfiguration configuration);
-        void Configure(IApplicationBuilder application);
         int Order { get; }
     }
 

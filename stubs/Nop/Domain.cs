@@ -201,7 +201,6 @@ namespace Nop.Core.Domain.Payments
     public enum PaymentStatus
     {
         Pending = 10,
-        Authorized = 20,
         Paid = 30
     }
 }

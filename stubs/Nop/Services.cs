@@ -58,7 +58,6 @@ namespace Nop.Services.Cms
 {
     public interface IWidgetPlugin
     {
-        bool HideInWidgetList { get; }
         Task<IList<string>> GetWidgetZonesAsync();
         Type GetWidgetViewComponent(string widgetZone);
     }

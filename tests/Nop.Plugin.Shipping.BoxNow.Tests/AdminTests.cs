@@ -8,7 +8,6 @@ using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Data;
 using Nop.Plugin.Shipping.BoxNow.Services;
-using Nop.Services.Directory;
 using Nop.Services.Media;
 using Nop.Services.Orders;
 using Xunit;
@@ -20,9 +19,6 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
     /// </summary>
     public class AdminTests
     {
-        private static Task<int> CountryIdAsync(BoxNowHost host, string iso) =>
-            host.InScope(async s => (await s.GetRequiredService<ICountryService>().GetCountryByTwoLetterIsoCodeAsync(iso)).Id);
-
         private static Task<HttpResponseMessage> PostFormAsync(HttpClient client, string url, params (string, string)[] fields) =>
             client.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))));
 
@@ -94,7 +90,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
         {
             await using var host = new BoxNowHost();
             var client = host.CreateClient();
-            var germany = await CountryIdAsync(host, "DE");
+            var germany = await host.CountryIdAsync("DE");
 
             await PostFormAsync(client, "/Admin/BoxNow/AddShippingZone", ("__RequestVerificationToken", await BoxNowHost.AntiforgeryTokenAsync(client)),
                 ("NewZone.Country", germany.ToString()), ("NewZone.ShippingCost", "5"), ("NewZone.FreeDeliveryThreshold", "40"), ("NewZone.EnableCodPayment", "true"));

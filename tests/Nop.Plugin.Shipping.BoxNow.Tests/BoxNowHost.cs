@@ -13,6 +13,7 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
+using Nop.Services.Directory;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Xunit;
@@ -52,11 +53,6 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
 
         public Task InScope(Func<IServiceProvider, Task> action) => InScope(async s => { await action(s); return 0; });
 
-        public Task<T> Get<T>(Func<T, Task<T>> change = null) where T : class
-        {
-            return InScope(async s => { var service = s.GetRequiredService<T>(); return change == null ? service : await change(service); });
-        }
-
         public Task<BoxNowSettings> SettingsAsync() => InScope(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<BoxNowSettings>());
 
         public Task SaveSettingsAsync(Action<BoxNowSettings> change) => InScope(async s =>
@@ -67,7 +63,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             await settingService.SaveSettingAsync(settings);
         });
 
-        public Task<Customer> CustomerAsync() => InScope(s => s.GetRequiredService<IWorkContext>().GetCurrentCustomerAsync());
+        public Task<int> CountryIdAsync(string iso) =>
+            InScope(async s => (await s.GetRequiredService<ICountryService>().GetCountryByTwoLetterIsoCodeAsync(iso)).Id);
 
         public Task SaveCustomerAttributeAsync<T>(string key, T value, int storeId = 0) => InScope(async s =>
         {

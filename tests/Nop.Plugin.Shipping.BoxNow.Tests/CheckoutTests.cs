@@ -9,7 +9,6 @@ using Nop.Core.Domain.Shipping;
 using Nop.Data;
 using Nop.Plugin.Shipping.BoxNow.Domain;
 using Nop.Plugin.Shipping.BoxNow.Services;
-using Nop.Services.Directory;
 using Xunit;
 
 namespace Nop.Plugin.Shipping.BoxNow.Tests
@@ -20,9 +19,6 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
     public class CheckoutTests
     {
         private record ShippingAnswer(List<ShippingOption> Options, List<string> Errors, decimal? FixedRate);
-
-        private static Task<int> CountryIdAsync(BoxNowHost host, string iso) =>
-            host.InScope(async s => (await s.GetRequiredService<ICountryService>().GetCountryByTwoLetterIsoCodeAsync(iso)).Id);
 
         private static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
 
@@ -60,9 +56,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
         public async Task ZoneRules_CostAboveThreshold_ZeroThreshold_DescriptionFallback_DisabledZone()
         {
             await using var host = new BoxNowHost();
-            var greece = await CountryIdAsync(host, "GR");
-            var cyprus = await CountryIdAsync(host, "CY");
-            var germany = await CountryIdAsync(host, "DE");
+            var greece = await host.CountryIdAsync("GR");
+            var cyprus = await host.CountryIdAsync("CY");
+            var germany = await host.CountryIdAsync("DE");
             await host.InScope(s => s.GetRequiredService<IShippingZoneService>().InsertAsync(new BoxNowShippingZone
             {
                 Country = germany, ShippingCost = 7m, FreeDeliveryThreshold = 0m, Enabled = true, Description = "", WidgetScript = ""
@@ -106,8 +102,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             var client = host.CreateClient();
             const string fallback = "https://widget-cdn.boxnow.gr/map-widget/client/v4.js";
 
-            Assert.Contains("widget-cdn.boxnow.cy/map-widget/client/v5.js", await client.GetStringAsync($"/BoxNow/GetWidgetScriptByCountry?countryId={await CountryIdAsync(host, "CY")}"));
-            Assert.Contains(fallback, await client.GetStringAsync($"/BoxNow/GetWidgetScriptByCountry?countryId={await CountryIdAsync(host, "DE")}"));
+            Assert.Contains("widget-cdn.boxnow.cy/map-widget/client/v5.js", await client.GetStringAsync($"/BoxNow/GetWidgetScriptByCountry?countryId={await host.CountryIdAsync("CY")}"));
+            Assert.Contains(fallback, await client.GetStringAsync($"/BoxNow/GetWidgetScriptByCountry?countryId={await host.CountryIdAsync("DE")}"));
             Assert.Contains(fallback, await client.GetStringAsync("/BoxNow/GetWidgetScriptByCountry?countryId=0"));
         }
 
@@ -160,7 +156,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             await host.InScope(async s =>
             {
                 var zones = s.GetRequiredService<IShippingZoneService>();
-                var zone = await zones.GetByCountryAsync(await CountryIdAsync(host, "GR"));
+                var zone = await zones.GetByCountryAsync(await host.CountryIdAsync("GR"));
                 zone.EnableCodPayment = true;
                 await zones.UpdateAsync(zone);
             });

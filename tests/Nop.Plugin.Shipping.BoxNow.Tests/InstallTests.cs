@@ -4,7 +4,6 @@ using Nop.Core.Domain.Localization;
 using Nop.Data;
 using Nop.Plugin.Shipping.BoxNow.Services;
 using Nop.Services.Configuration;
-using Nop.Services.Directory;
 using Nop.Services.Localization;
 using Xunit;
 
@@ -15,15 +14,12 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
     /// </summary>
     public class InstallTests
     {
-        private static Task<int> CountryIdAsync(BoxNowHost host, string iso) =>
-            host.InScope(async s => (await s.GetRequiredService<ICountryService>().GetCountryByTwoLetterIsoCodeAsync(iso)).Id);
-
         [Fact]
         public async Task FirstStart_SeedsZones_SavesSettings_AddsTexts_ActivatesWidget()
         {
             await using var host = new BoxNowHost();
-            var greece = await CountryIdAsync(host, "GR");
-            var cyprus = await CountryIdAsync(host, "CY");
+            var greece = await host.CountryIdAsync("GR");
+            var cyprus = await host.CountryIdAsync("CY");
 
             var zones = await host.InScope(s => s.GetRequiredService<IShippingZoneService>().GetAllAsync());
             Assert.Equal(2, zones.Count);
@@ -55,7 +51,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             }
 
             await using var second = new BoxNowHost(database);
-            var greece = await CountryIdAsync(second, "GR");
+            var greece = await second.CountryIdAsync("GR");
             var zones = await second.InScope(s => s.GetRequiredService<IShippingZoneService>().GetAllAsync());
             var gr = zones.Single(z => z.Country == greece);
             Assert.Equal(4.5m, gr.ShippingCost);
