@@ -152,6 +152,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             Assert.DoesNotContain("Payments.CashOnDelivery", page);
             var selected = Regex.Matches(page, "value=\"([^\"]+)\"[^>]*data-selected=\"true\"").Select(m => m.Groups[1].Value);
             Assert.Equal(new[] { "Payments.CheckMoneyOrder" }, selected);
+            var onePage = await client.GetStringAsync("/RealOnePageCheckout/GetPaymentMethods");
+            Assert.Contains("Payments.Manual", onePage);
+            Assert.DoesNotContain("Payments.CashOnDelivery", onePage);
 
             await host.InScope(async s =>
             {
@@ -163,6 +166,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             page = await client.GetStringAsync("/Checkout/PaymentMethod");
             Assert.Contains("value=\"Payments.CashOnDelivery\"", page);
             Assert.Contains("BOX NOW PAY ON THE GO!", page);
+            onePage = await client.GetStringAsync("/RealOnePageCheckout/GetPaymentMethods");
+            Assert.Contains("\"paymentMethodSystemName\":\"Payments.CashOnDelivery\",\"name\":\"BOX NOW PAY ON THE GO!\"", onePage);
         }
     }
 }

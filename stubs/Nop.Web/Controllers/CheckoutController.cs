@@ -73,14 +73,22 @@ namespace Nop.Web.Controllers
         [HttpGet]
         public async Task<IActionResult> PaymentMethod()
         {
-            var customer = await _workContext.GetCurrentCustomerAsync();
-            var saved = await _genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, 1);
+            return View(await PaymentMethodModelAsync(_workContext, _genericAttributeService));
+        }
+
+        /// <summary>
+        /// The payment methods and the customer's saved choice, for this page and the one-page checkout's.
+        /// </summary>
+        internal static async Task<CheckoutPaymentMethodModel> PaymentMethodModelAsync(IWorkContext workContext, IGenericAttributeService genericAttributeService)
+        {
+            var customer = await workContext.GetCurrentCustomerAsync();
+            var saved = await genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, 1);
             var model = new CheckoutPaymentMethodModel();
             model.PaymentMethods.Add(new() { PaymentMethodSystemName = "Payments.Manual", Name = "Credit card", Description = "Pay by credit card" });
             model.PaymentMethods.Add(new() { PaymentMethodSystemName = "Payments.CashOnDelivery", Name = "Cash on delivery", Description = "Pay when the parcel arrives" });
             model.PaymentMethods.Add(new() { PaymentMethodSystemName = "Payments.CheckMoneyOrder", Name = "Check / money order", Description = "Pay by check or money order" });
             (model.PaymentMethods.FirstOrDefault(m => m.PaymentMethodSystemName == saved) ?? model.PaymentMethods[0]).Selected = true;
-            return View(model);
+            return model;
         }
 
         [HttpPost]
