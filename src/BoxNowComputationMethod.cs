@@ -298,6 +298,10 @@ namespace Nop.Plugin.Shipping.BoxNow
             // Deletes every text whose key starts with this prefix, covering both batches added in
             // InstallAsync.
             await _localizationService.DeleteLocaleResourcesAsync("Plugins.Shipping.BoxNow");
+            // The widget leaves the active list too, so it no longer renders and a later install
+            // adds it once.
+            _widgetSettings.ActiveWidgetSystemNames.Remove("Shipping.BoxNow");
+            await _settingService.SaveSettingAsync(_widgetSettings);
             await base.UninstallAsync();
         }
 

@@ -129,6 +129,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Controllers
         }
 
         [AuthorizeAdmin]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [Route("CreateDelivery")]
         public async Task<IActionResult> CreateDelivery(int orderId, int compartmentSize, int locationId, int shippmentId, int lockerId)
         {
@@ -143,6 +145,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Controllers
 
             BoxNowDeliveryResult result =  await _boxNowService.CreateDeliveryAsync(new BoxNowDeliveryRequest { DeliveryAddress = address, Order = order, LocationId = locationId.ToString() , CompartmentSize = compartmentSize , ShippmentId = shippmentId,LockerID=locker });
 
+            if (result == null)//the courier answered neither 200 nor 400
+                return Json(new { success = false, err = "error" });
             if (result.Success)
                 return Json( new { success=result.Success , parcel =result.Parcels[0].Id });
             else
@@ -151,6 +155,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Controllers
         }
 
         [AuthorizeAdmin]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [Route("CancelDelivery")]
         public async Task<IActionResult> CancelDelivery(int shippmentId)
         {

@@ -20,16 +20,19 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
     {
         private readonly IGenericAttributeService _genericAttributeService;
         private readonly IWorkContext _workContext;
+        private readonly IStoreContext _storeContext;
         private readonly BoxNowSettings _boxNowSettings;
         private readonly IShippingZoneService _shippingZoneService;
 
         public PaymentFilters(IGenericAttributeService genericAttributeService,
             IWorkContext workContext,
+            IStoreContext storeContext,
             BoxNowSettings boxNowSettings,
             IShippingZoneService shippingZoneService)
         {
             _genericAttributeService = genericAttributeService;
             _workContext = workContext;
+            _storeContext = storeContext;
             _boxNowSettings = boxNowSettings;
             _shippingZoneService = shippingZoneService;
         }
@@ -58,11 +61,11 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
                     codAllowedForZoneCountry = true;
                 }
 
-                // Reads the shipping option saved for store id 1 only.
+                // Reads the shipping option saved for the current store.
                 var selectedShippingOption = _genericAttributeService.GetAttributeAsync<ShippingOption>(
                         customer,
                         NopCustomerDefaults.SelectedShippingOptionAttribute,
-                        1)
+                        _storeContext.GetCurrentStoreAsync().Result.Id)
                     .Result;
 
                 if (selectedShippingOption != null)
@@ -127,7 +130,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
                 var selectedShippingOption = _genericAttributeService.GetAttributeAsync<ShippingOption>(
                         customer,
                         NopCustomerDefaults.SelectedShippingOptionAttribute,
-                        1)
+                        _storeContext.GetCurrentStoreAsync().Result.Id)
                     .Result;
 
                 if (selectedShippingOption != null)

@@ -156,9 +156,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 request.AddHeader("Authorization", "Bearer " + _boxnowSettings.AccessToken);
                 var deliveryCountry = await _countryService.GetCountryByIdAsync(deliveryRequest.DeliveryAddress.CountryId.Value);
                 // Numbers are sent in international form. A number without the prefix is given it,
-                // so "6912345678" becomes "+306912345678". This changes the caller's address
-                // object in place.
-                if (!deliveryRequest.DeliveryAddress.PhoneNumber.StartsWith("+30"))
+                // so "6912345678" becomes "+306912345678"; an address without one is sent without.
+                // This changes the caller's address object in place.
+                if (deliveryRequest.DeliveryAddress.PhoneNumber?.StartsWith("+30") == false)
                 {
                     deliveryRequest.DeliveryAddress.PhoneNumber = "+30"+ deliveryRequest.DeliveryAddress.PhoneNumber;
                 }
@@ -190,6 +190,13 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 // separator. The replace forces a dot, so 12.5 is sent as "12.50" under any
                 // culture.
                 var price = deliveryRequest.Order.OrderTotal.ToString("F2").Replace(",", ".");
+                // A shipment collects its items' share of the order total, so an order split into
+                // several shipments is not charged in full on each; one shipment of every item
+                // collects the whole total.
+                var shipmentItems = await _shipmentService.GetShipmentItemsByShipmentIdAsync(deliveryRequest.ShippmentId);
+                var itemsValue = orderItems.Sum(i => i.PriceInclTax);
+                var shippedValue = shipmentItems.Sum(s => orderItems.Where(i => i.Id == s.OrderItemId).Sum(i => i.PriceInclTax * s.Quantity / i.Quantity));
+                var toCollect = itemsValue == 0 ? deliveryRequest.Order.OrderTotal : Math.Round(deliveryRequest.Order.OrderTotal * shippedValue / itemsValue, 2);
                 var body = new DeliveryRequestDto
                 {
                     typeOfService= "same-day",
@@ -197,7 +204,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                     orderNumber = orderIdent,
                     invoiceValue = price,
                     paymentMode = payment,
-                    amountToBeCollected = price,
+                    amountToBeCollected = toCollect.ToString("F2").Replace(",", "."),
                     origin = origin,
                     destination = boxnowdestination,
                     items = await GetShippmentItems(deliveryRequest.ShippmentId,deliveryRequest.CompartmentSize),
@@ -245,9 +252,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 }
                 else
                 {
-                    // An error body is parsed for every non-200 status, but only 400 is turned
-                    // into a result.
-                    var deliveryResults = JsonSerializer.Deserialize<ResponseErrorDto>(response.Content);
+                    // Only a 400 error body is parsed and turned into a result; any other status
+                    // gives null.
+                    var deliveryResults = response.StatusCode == HttpStatusCode.BadRequest ? JsonSerializer.Deserialize<ResponseErrorDto>(response.Content) : null;
                     if (response.StatusCode == HttpStatusCode.BadRequest)
                     {
                         return new BoxNowDeliveryResult
@@ -328,7 +335,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 request.AddHeader("Authorization", "Bearer " + _boxnowSettings.AccessToken);
 
                 // Κάνουμε το request και λαμβάνουμε το response
-                var response = client.DownloadData(request);
+                var labelResponse = client.Execute(request);
+                // Only a 200 answer is a label; an error body is never saved as one.
+                var response = labelResponse.StatusCode == HttpStatusCode.OK ? labelResponse.RawBytes : null;
                 if (response != null && response.Length > 0)
                 {
                     // Ορίστε το όνομα του αρχείου και τη διαδρομή αποθήκευσης 
@@ -456,8 +465,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 };
                 request.AddJsonBody(body);
                 IRestResponse loginResponse = await client.ExecuteAsync(request);
-                // Only 200 stores a token, and only 400 throws. Any other status falls through to
-                // return true and leaves the old token in place.
+                // Only 200 stores a token, and only 400 throws. Any other status returns false, so
+                // no call goes out with the expired token.
                 if (loginResponse.StatusCode == HttpStatusCode.OK)
                 {
                     var loginResults = JsonSerializer.Deserialize<AuthenticationResponeDto>(loginResponse.Content);
@@ -476,6 +485,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 {
                     throw new NopException("Bad Request");
                 }
+                return false;
             }
             return true;
 
@@ -490,7 +500,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         }
         /// <summary>
         /// Maps the courier's 400 error codes to Greek messages. C404 shares the P405 phone-format
-        /// text. The indexer throws for a code not listed.
+        /// text. A code not listed comes back as it is, and a missing one as "error".
         /// </summary>
         private string GetBadRequestDescrition(string code){
             return new Dictionary<string, string>
@@ -517,7 +527,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 ,{"P440","Ασαφής συνεργάτης. Ο λογαριασμός σας συνδέεται με πολλούς συνεργάτες και δεν είναι ξεκάθαρο για λογαριασμό ποιου θέλετε να εκτελέσετε αυτήν την ενέργεια. Στείλτε το header X-PartnerID με το ID του συνεργάτη που θέλετε να διαχειριστείτε."}
                 ,{"P441","Μη έγκυρο header X-PartnerID. Η τιμή που δώσατε για το header X-PartnerID είναι είτε μη έγκυρη είτε αναφέρεται σε συνεργάτη στον οποίο δεν έχετε πρόσβαση. Βεβαιωθείτε ότι στέλνετε ID από το endpoint /entrusted-partners."}
                 ,{"P442","Μη έγκυρη παράμετρος ορίου ερωτήματος. Το όριο του ερωτήματος για αυτό το API έχει ξεπεραστεί. Μειώστε το μέγεθος του ερωτήματός σας (το μέγιστο επιτρεπόμενο είναι 100)."}
-            }[code];
+            }.TryGetValue(code ?? string.Empty, out var text) ? text : code ?? "error";
         }
         private string GetForbiddenDescription(string code)
         {
@@ -584,8 +594,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         /// <summary>
         /// Besides answering, this stores the country's zone in _currentZone. GetShippingCost and
         /// GetShippingDescription then use that zone, so it must be called first on the same
-        /// instance. A missing or disabled zone, or any exception, clears it, and those methods
-        /// fall back to plugin-wide settings.
+        /// instance. A missing or disabled zone, or any exception (which is logged), clears it, and
+        /// those methods fall back to plugin-wide settings.
         /// </summary>
         public bool isAllowedCountry(int countryId)
         {
@@ -599,7 +609,10 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                     return true;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                _logger.InformationAsync("BoxNow Plugin fail to read the shipping zone of country " + countryId, ex).GetAwaiter().GetResult();
+            }
             _currentZone = null;
             return false;
         }

@@ -59,7 +59,11 @@ app.MapPost("/api/v1/delivery-requests", (HttpRequest request, DeliveryRequest d
         string id;
         lock (sync)
             id = (++lastParcelId).ToString();
-        parcels[id] = new CourierParcel { OrderNumber = delivery.orderNumber, LockerId = delivery.destination.locationId };
+        parcels[id] = new CourierParcel
+        {
+            OrderNumber = delivery.orderNumber, LockerId = delivery.destination.locationId,
+            AmountToBeCollected = delivery.paymentMode == "cod" ? delivery.amountToBeCollected : null
+        };
         created.Add(new { id });
     }
     return Results.Json(new { id = requestId, parcels = created });
@@ -71,7 +75,8 @@ app.MapGet("/api/v1/parcels/{id}/label.pdf", (HttpRequest request, string id) =>
         return Results.Json(new { code = "X401", status = 401 }, statusCode: 401);
     if (!parcels.TryGetValue(id, out var parcel))
         return Error(404, "P404");
-    return Results.File(LabelPdf($"BOX NOW parcel {id} - order {parcel.OrderNumber} - locker {parcel.LockerId}"), "application/pdf", $"{id}.pdf");
+    var collect = parcel.AmountToBeCollected == null ? "" : $" - collect {parcel.AmountToBeCollected}";
+    return Results.File(LabelPdf($"BOX NOW parcel {id} - order {parcel.OrderNumber} - locker {parcel.LockerId}{collect}"), "application/pdf", $"{id}.pdf");
 });
 
 app.MapPost("/api/v1/parcels/{id}:cancel", (HttpRequest request, string id) =>
@@ -130,5 +135,6 @@ class CourierParcel
 {
     public string OrderNumber { get; set; }
     public string LockerId { get; set; }
+    public string AmountToBeCollected { get; set; }
     public bool Cancelled { get; set; }
 }

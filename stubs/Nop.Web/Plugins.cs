@@ -18,6 +18,7 @@ using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
+using Nop.Core.Domain.Stores;
 using Nop.Core.Infrastructure;
 using Nop.Data;
 using Nop.Data.Migrations;
@@ -141,6 +142,7 @@ namespace Nop.Web
             db.CreateTable<Shipment>(tableOptions: TableOptions.CreateIfNotExists);
             db.CreateTable<ShipmentItem>(tableOptions: TableOptions.CreateIfNotExists);
             db.CreateTable<Download>(tableOptions: TableOptions.CreateIfNotExists);
+            db.CreateTable<Store>(tableOptions: TableOptions.CreateIfNotExists);
         }
 
         private static async Task SeedStoreAsync(IServiceProvider services)
@@ -148,6 +150,9 @@ namespace Nop.Web
             var countries = services.GetRequiredService<IRepository<Country>>();
             if ((await countries.GetAllAsync()).Any())
                 return;
+
+            var storeUrl = services.GetRequiredService<IConfiguration>()["StoreUrl"] ?? "http://localhost/";
+            await services.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Name = "Demo store", Url = storeUrl });
 
             var greece = new Country { Name = "Greece", TwoLetterIsoCode = "GR", Published = true };
             await countries.InsertAsync(greece);

@@ -33,6 +33,7 @@ services.AddScoped<DataConnectionScope>();
 services.AddScoped(typeof(IRepository<>), typeof(EntityRepository<>));
 services.AddScoped<IWebHelper, WebHelper>();
 services.AddScoped<IWorkContext, WorkContext>();
+services.AddScoped<IStoreContext, StoreContext>();
 services.AddScoped<ISettingService, SettingService>();
 services.AddScoped<IGenericAttributeService, GenericAttributeService>();
 services.AddScoped<ILocalizationService, LocalizationService>();

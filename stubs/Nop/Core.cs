@@ -1,10 +1,11 @@
-// Stand-in for the shop platform's core API (Nop.Core): the base entity, the work context, the
-// web helper, settings and the engine context that the plug-in calls.
+// Stand-in for the shop platform's core API (Nop.Core): the base entity, the work and store
+// contexts, the web helper, settings and the engine context that the plug-in calls.
 using LinqToDB.Mapping;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Stores;
 using Nop.Data;
 
 namespace Nop.Core
@@ -28,6 +29,11 @@ namespace Nop.Core
     public interface IWorkContext
     {
         Task<Customer> GetCurrentCustomerAsync();
+    }
+
+    public interface IStoreContext
+    {
+        Task<Store> GetCurrentStoreAsync();
     }
 
     /// <summary>
@@ -68,6 +74,28 @@ namespace Nop.Core
         public async Task<Customer> GetCurrentCustomerAsync()
         {
             return (await _customerRepository.GetAllAsync(q => q.OrderBy(c => c.Id))).FirstOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// The store whose URL has the request's host and port, else the first one stored.
+    /// </summary>
+    public class StoreContext : IStoreContext
+    {
+        private readonly IRepository<Store> _storeRepository;
+        private readonly IHttpContextAccessor _httpContextAccessor;
+
+        public StoreContext(IRepository<Store> storeRepository, IHttpContextAccessor httpContextAccessor)
+        {
+            _storeRepository = storeRepository;
+            _httpContextAccessor = httpContextAccessor;
+        }
+
+        public async Task<Store> GetCurrentStoreAsync()
+        {
+            var host = _httpContextAccessor.HttpContext?.Request.Host.Value;
+            var stores = await _storeRepository.GetAllAsync(q => q.OrderBy(s => s.Id));
+            return stores.FirstOrDefault(s => string.Equals(new Uri(s.Url).Authority, host, StringComparison.OrdinalIgnoreCase)) ?? stores.FirstOrDefault();
         }
     }
 }

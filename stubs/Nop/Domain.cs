@@ -238,3 +238,12 @@ namespace Nop.Core.Domain.Shipping
         public int ShippingOriginAddressId { get; set; }
     }
 }
+
+namespace Nop.Core.Domain.Stores
+{
+    public class Store : BaseEntity
+    {
+        public string Name { get; set; }
+        public string Url { get; set; }
+    }
+}

@@ -2,10 +2,12 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
+using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Plugin.Shipping.BoxNow.Domain;
 using Nop.Plugin.Shipping.BoxNow.Services;
@@ -168,6 +170,20 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
             Assert.Contains("BOX NOW PAY ON THE GO!", page);
             onePage = await client.GetStringAsync("/RealOnePageCheckout/GetPaymentMethods");
             Assert.Contains("\"paymentMethodSystemName\":\"Payments.CashOnDelivery\",\"name\":\"BOX NOW PAY ON THE GO!\"", onePage);
+        }
+
+        [Fact]
+        public async Task PaymentMethods_InASecondStore_ReadThatStoresShippingChoice()
+        {
+            await using var host = new BoxNowHost();
+            var store = new Store { Name = "Second store", Url = "http://shop2.example/" };
+            await host.InScope(s => s.GetRequiredService<IRepository<Store>>().InsertAsync(store));
+            await host.SaveCustomerAttributeAsync(NopCustomerDefaults.SelectedShippingOptionAttribute, new ShippingOption { Name = "BoxNow", Rate = 3 }, store.Id);
+            var secondStore = host.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri(store.Url) });
+
+            Assert.DoesNotContain("Payments.CashOnDelivery", await secondStore.GetStringAsync("/Checkout/PaymentMethod"));
+            Assert.DoesNotContain("Payments.CashOnDelivery", await secondStore.GetStringAsync("/RealOnePageCheckout/GetPaymentMethods"));
+            Assert.Contains("Payments.CashOnDelivery", await host.CreateClient().GetStringAsync("/Checkout/PaymentMethod"));
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Nop.Web.Controllers
     public class CheckoutController : Controller
     {
         private readonly IWorkContext _workContext;
+        private readonly IStoreContext _storeContext;
         private readonly IGenericAttributeService _genericAttributeService;
         private readonly IAddressService _addressService;
         private readonly IRepository<ShoppingCartItem> _cartRepository;
@@ -27,12 +28,13 @@ namespace Nop.Web.Controllers
         private readonly IEnumerable<IShippingRateComputationMethod> _shippingMethods;
         private readonly IEnumerable<IConsumer<OrderPlacedEvent>> _orderPlacedConsumers;
 
-        public CheckoutController(IWorkContext workContext, IGenericAttributeService genericAttributeService, IAddressService addressService,
+        public CheckoutController(IWorkContext workContext, IStoreContext storeContext, IGenericAttributeService genericAttributeService, IAddressService addressService,
             IRepository<ShoppingCartItem> cartRepository, IRepository<Product> productRepository, IRepository<Order> orderRepository,
             IRepository<OrderItem> orderItemRepository, IEnumerable<IShippingRateComputationMethod> shippingMethods,
             IEnumerable<IConsumer<OrderPlacedEvent>> orderPlacedConsumers)
         {
             _workContext = workContext;
+            _storeContext = storeContext;
             _genericAttributeService = genericAttributeService;
             _addressService = addressService;
             _cartRepository = cartRepository;
@@ -73,16 +75,17 @@ namespace Nop.Web.Controllers
         [HttpGet]
         public async Task<IActionResult> PaymentMethod()
         {
-            return View(await PaymentMethodModelAsync(_workContext, _genericAttributeService));
+            return View(await PaymentMethodModelAsync(_workContext, _storeContext, _genericAttributeService));
         }
 
         /// <summary>
         /// The payment methods and the customer's saved choice, for this page and the one-page checkout's.
         /// </summary>
-        internal static async Task<CheckoutPaymentMethodModel> PaymentMethodModelAsync(IWorkContext workContext, IGenericAttributeService genericAttributeService)
+        internal static async Task<CheckoutPaymentMethodModel> PaymentMethodModelAsync(IWorkContext workContext, IStoreContext storeContext, IGenericAttributeService genericAttributeService)
         {
             var customer = await workContext.GetCurrentCustomerAsync();
-            var saved = await genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, 1);
+            var store = await storeContext.GetCurrentStoreAsync();
+            var saved = await genericAttributeService.GetAttributeAsync<string>(customer, NopCustomerDefaults.SelectedPaymentMethodAttribute, store.Id);
             var model = new CheckoutPaymentMethodModel();
             model.PaymentMethods.Add(new() { PaymentMethodSystemName = "Payments.Manual", Name = "Credit card", Description = "Pay by credit card" });
             model.PaymentMethods.Add(new() { PaymentMethodSystemName = "Payments.CashOnDelivery", Name = "Cash on delivery", Description = "Pay when the parcel arrives" });
@@ -95,7 +98,8 @@ namespace Nop.Web.Controllers
         public async Task<IActionResult> Confirm(string paymentMethod)
         {
             var customer = await _workContext.GetCurrentCustomerAsync();
-            var shippingOption = await _genericAttributeService.GetAttributeAsync<ShippingOption>(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, 1);
+            var store = await _storeContext.GetCurrentStoreAsync();
+            var shippingOption = await _genericAttributeService.GetAttributeAsync<ShippingOption>(customer, NopCustomerDefaults.SelectedShippingOptionAttribute, store.Id);
             var order = new Order
             {
                 CustomerId = customer.Id,

@@ -9,18 +9,20 @@ namespace Nop.Web.Controllers
     public class RealOnePageCheckoutController : Controller
     {
         private readonly IWorkContext _workContext;
+        private readonly IStoreContext _storeContext;
         private readonly IGenericAttributeService _genericAttributeService;
 
-        public RealOnePageCheckoutController(IWorkContext workContext, IGenericAttributeService genericAttributeService)
+        public RealOnePageCheckoutController(IWorkContext workContext, IStoreContext storeContext, IGenericAttributeService genericAttributeService)
         {
             _workContext = workContext;
+            _storeContext = storeContext;
             _genericAttributeService = genericAttributeService;
         }
 
         [HttpGet]
         public async Task<IActionResult> GetPaymentMethods()
         {
-            return Json(await CheckoutController.PaymentMethodModelAsync(_workContext, _genericAttributeService));
+            return Json(await CheckoutController.PaymentMethodModelAsync(_workContext, _storeContext, _genericAttributeService));
         }
     }
 }
