@@ -152,7 +152,7 @@ namespace Nop.Web
                 return;
 
             var storeUrl = services.GetRequiredService<IConfiguration>()["StoreUrl"] ?? "http://localhost/";
-            await services.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Name = "Demo store", Url = storeUrl });
+            await services.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Url = storeUrl });
 
             var greece = new Country { Name = "Greece", TwoLetterIsoCode = "GR", Published = true };
             await countries.InsertAsync(greece);

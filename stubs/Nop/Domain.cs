@@ -243,7 +243,6 @@ namespace Nop.Core.Domain.Stores
 {
     public class Store : BaseEntity
     {
-        public string Name { get; set; }
         public string Url { get; set; }
     }
 }

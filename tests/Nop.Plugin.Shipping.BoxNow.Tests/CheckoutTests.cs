@@ -176,7 +176,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
         public async Task PaymentMethods_InASecondStore_ReadThatStoresShippingChoice()
         {
             await using var host = new BoxNowHost();
-            var store = new Store { Name = "Second store", Url = "http://shop2.example/" };
+            var store = new Store { Url = "http://shop2.example/" };
             await host.InScope(s => s.GetRequiredService<IRepository<Store>>().InsertAsync(store));
             await host.SaveCustomerAttributeAsync(NopCustomerDefaults.SelectedShippingOptionAttribute, new ShippingOption { Name = "BoxNow", Rate = 3 }, store.Id);
             var secondStore = host.CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri(store.Url) });
