@@ -20,14 +20,14 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         }
     }
 
-    public class BoxTem
+    public class BoxItem
     {
         public string Name { get; set; }
         public decimal Height { get; set; }
         public decimal Width { get; set; }
         public decimal Length { get; set; }
 
-        public BoxTem(string name, decimal height, decimal width, decimal length)
+        public BoxItem(string name, decimal height, decimal width, decimal length)
         {
             Name = name;
             Height = height;
@@ -51,19 +51,19 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
             new Box("Μεγάλο", 36, 45, 60)
         };
 
-        public static string CalculateBoxes(List<BoxTem> items)
+        public static string CalculateBoxes(List<BoxItem> items)
         {
 
 
 
-            string s = GetSuitableBoxForAll(items);
+            string boxName = GetSuitableBoxForAll(items);
 
             // Writes to the console only; nothing is logged.
-            Console.WriteLine("Όλα τα αντικείμενα πρέπει να τοποθετηθούν στο " + s + " κουτί.");
-            return s;
+            Console.WriteLine("Όλα τα αντικείμενα πρέπει να τοποθετηθούν στο " + boxName + " κουτί.");
+            return boxName;
         }
 
-        private static string GetSuitableBoxForAll(List<BoxTem> items)
+        private static string GetSuitableBoxForAll(List<BoxItem> items)
         {
 
 
@@ -86,7 +86,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         /// Fits if, for some yielded list, the summed heights stay within the box height and the
         /// largest width and length stay within the box's width and length.
         /// </summary>
-        private static bool CanItemsFitInBox(List<BoxTem> items, Box box)
+        private static bool CanItemsFitInBox(List<BoxItem> items, Box box)
         {
             // Παράγει όλους τους πιθανούς συνδυασμούς προσανατολισμού των αντικειμένων
             foreach (var permutation in GetPermutations(items))
@@ -107,26 +107,26 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         /// Yields one list per way of turning the items, each list holding one orientation of every
         /// item, so the caller can stack them.
         /// </summary>
-        private static IEnumerable<List<BoxTem>> GetPermutations(List<BoxTem> items)
+        private static IEnumerable<List<BoxItem>> GetPermutations(List<BoxItem> items)
         {
             if (items.Count == 0)
                 yield break;
 
             var item = items[0];
-            var orientations = new List<BoxTem>
+            var orientations = new List<BoxItem>
             {
-                new BoxTem(item.Name, item.Height, item.Width, item.Length),
-                new BoxTem(item.Name, item.Height, item.Length, item.Width),
-                new BoxTem(item.Name, item.Width, item.Height, item.Length),
-                new BoxTem(item.Name, item.Width, item.Length, item.Height),
-                new BoxTem(item.Name, item.Length, item.Height, item.Width),
-                new BoxTem(item.Name, item.Length, item.Width, item.Height)
+                new BoxItem(item.Name, item.Height, item.Width, item.Length),
+                new BoxItem(item.Name, item.Height, item.Length, item.Width),
+                new BoxItem(item.Name, item.Width, item.Height, item.Length),
+                new BoxItem(item.Name, item.Width, item.Length, item.Height),
+                new BoxItem(item.Name, item.Length, item.Height, item.Width),
+                new BoxItem(item.Name, item.Length, item.Width, item.Height)
             };
             foreach (var orientation in orientations)
             {
                 if (items.Count == 1)
                 {
-                    yield return new List<BoxTem> { orientation };
+                    yield return new List<BoxItem> { orientation };
                     continue;
                 }
                 foreach (var rest in GetPermutations(items.GetRange(1, items.Count - 1)))

@@ -558,7 +558,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
             var boxnowitem = new BoxNowItem();
             decimal price =0;
             decimal weight = 0;
-            List<BoxTem> boxitems = new List<BoxTem>(); 
+            List<BoxItem> boxitems = new List<BoxItem>(); 
             foreach (var shipmentItem in shipmentItems)
             {
                 var orderItem = await _orderService.GetOrderItemByIdAsync(shipmentItem.OrderItemId);
@@ -571,7 +571,7 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                     boxnowitem.name += product.Name + "\n";
                     price += orderItem.PriceInclTax;
                     weight += orderItem.ItemWeight.GetValueOrDefault();
-                    boxitems.Add(new BoxTem(product.Name, product.Height, product.Width, product.Length));
+                    boxitems.Add(new BoxItem(product.Name, product.Height, product.Width, product.Length));
                 }
             }
             boxnowitem.value = price.ToString("F2").Replace(",", ".");

@@ -196,10 +196,10 @@ namespace Nop.Plugin.Shipping.BoxNow.Tests
         [Fact]
         public void BoxCalculator_SmallestBoxHoldingAllItemsTurnedAsNeeded()
         {
-            Assert.Equal("Μικρό", BoxCalculator.CalculateBoxes(new() { new BoxTem("cube", 5, 5, 5) }));
-            Assert.Equal("Μικρό", BoxCalculator.CalculateBoxes(new() { new BoxTem("standing", 50, 40, 5) }));
-            Assert.Equal("Μεσαίο", BoxCalculator.CalculateBoxes(new() { new BoxTem("a", 5, 40, 50), new BoxTem("b", 6, 40, 50) }));
-            Assert.Equal("κανένα διαθέσιμο κουτί", BoxCalculator.CalculateBoxes(new() { new BoxTem("pole", 5, 5, 100) }));
+            Assert.Equal("Μικρό", BoxCalculator.CalculateBoxes(new() { new BoxItem("cube", 5, 5, 5) }));
+            Assert.Equal("Μικρό", BoxCalculator.CalculateBoxes(new() { new BoxItem("standing", 50, 40, 5) }));
+            Assert.Equal("Μεσαίο", BoxCalculator.CalculateBoxes(new() { new BoxItem("a", 5, 40, 50), new BoxItem("b", 6, 40, 50) }));
+            Assert.Equal("κανένα διαθέσιμο κουτί", BoxCalculator.CalculateBoxes(new() { new BoxItem("pole", 5, 5, 100) }));
         }
     }
 }
