@@ -5,6 +5,7 @@ using Nop.Plugin.Shipping.BoxNow.Models.Order;
 using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Web.Framework.Components;
+using Nop.Web.Framework.Infrastructure;
 
 namespace Nop.Plugin.Shipping.BoxNow.Components
 {
@@ -25,13 +26,13 @@ namespace Nop.Plugin.Shipping.BoxNow.Components
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
         {
-            if (widgetZone == "admin_order_shipment_details_buttons")
+            if (widgetZone == AdminWidgetZones.OrderShipmentDetailsButtons)
             {
                 bool HasLabel = true;
 
                 Web.Areas.Admin.Models.Orders.ShipmentModel shipmentModel = (Web.Areas.Admin.Models.Orders.ShipmentModel)additionalData;
 
-                BoxNowShipmentDetailsModel deliveryRequest = new BoxNowShipmentDetailsModel();
+                BoxNowShipmentDetailsModel shipmentDetails = new BoxNowShipmentDetailsModel();
 
                 var order = await _orderService.GetOrderByIdAsync(shipmentModel.OrderId);
 
@@ -42,43 +43,43 @@ namespace Nop.Plugin.Shipping.BoxNow.Components
 
                 var Ordernotes = await _orderService.GetOrderNotesByOrderIdAsync(shipmentModel.OrderId);
 
-                var Map = Ordernotes.FirstOrDefault(c => c.Note.Contains($"Το PDF ετικέτας από το BoxNow είναι διαθέσιμο , Αποστολή :{shipmentModel.Id}"));
+                var labelNote = Ordernotes.FirstOrDefault(c => c.Note.Contains($"Το PDF ετικέτας από το BoxNow είναι διαθέσιμο , Αποστολή :{shipmentModel.Id}"));
 
-                if(Map == null)
+                if(labelNote == null)
                     HasLabel = false;
 
-                if (Map != null)
-                    if(Map.DownloadId == 0)
+                if (labelNote != null)
+                    if(labelNote.DownloadId == 0)
                         HasLabel = false;
 
                 if (HasLabel)//download link exists!!!
                 {
-                    var download = await _downloadService.GetDownloadByIdAsync(Map.DownloadId);
+                    var download = await _downloadService.GetDownloadByIdAsync(labelNote.DownloadId);
 
                     var url = download.DownloadUrl;
 
                     return View("~/Plugins/Shipping.BoxNow/Views/Order/ShipmentDetails.cshtml", new BoxNowShipmentDetailsModel() { ParcelUrl = url, ShippmentId = shipmentModel.Id , OrderID = shipmentModel.OrderId });
                 }
 
-                var mapping = Ordernotes.FirstOrDefault(c => c.Note.Contains("BoxNow Locker ID:|"));
+                var lockerNote = Ordernotes.FirstOrDefault(c => c.Note.Contains("BoxNow Locker ID:|"));
 
-                if (mapping == null)
+                if (lockerNote == null)
                     return View("~/Plugins/Shipping.BoxNow/Views/Order/ShipmentDetails.cshtml", new BoxNowShipmentDetailsModel() { LockerID = "0", OrderID = shipmentModel.OrderId, CompartmentSize = "1", LocationId = _boxNowSettings.WareHouseLocationString , ShippmentId = shipmentModel.Id });
 
-                var parts = mapping.Note.Split('|');
+                var parts = lockerNote.Note.Split('|');
 
-                var e = 1;
-                var success = parts.Length > 1 && int.TryParse(parts[1] , out e);
+                var lockerId = 1;
+                var success = parts.Length > 1 && int.TryParse(parts[1] , out lockerId);
 
                 if (success)
                 {
-                    deliveryRequest.LockerID = e.ToString();
-                    deliveryRequest.OrderID = shipmentModel.OrderId;
-                    deliveryRequest.CompartmentSize = "1";
-                    deliveryRequest.LocationId = _boxNowSettings.WareHouseLocationString;
-                    deliveryRequest.ShippmentId = shipmentModel.Id;
+                    shipmentDetails.LockerID = lockerId.ToString();
+                    shipmentDetails.OrderID = shipmentModel.OrderId;
+                    shipmentDetails.CompartmentSize = "1";
+                    shipmentDetails.LocationId = _boxNowSettings.WareHouseLocationString;
+                    shipmentDetails.ShippmentId = shipmentModel.Id;
 
-                    return View("~/Plugins/Shipping.BoxNow/Views/Order/ShipmentDetails.cshtml", deliveryRequest);
+                    return View("~/Plugins/Shipping.BoxNow/Views/Order/ShipmentDetails.cshtml", shipmentDetails);
                 }
                 else
                 {
