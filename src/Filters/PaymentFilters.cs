@@ -140,9 +140,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Filters
                         var paymentNames = _boxNowSettings.HidePayments.Split(',');
                         // Here the model comes from a ViewResult; the steps below repeat the
                         // one-page branch.
-                        if (context.Result is ViewResult jsonResult)
+                        if (context.Result is ViewResult viewResult)
                         {
-                            if (jsonResult.Model is CheckoutPaymentMethodModel paymentMethodModel &&
+                            if (viewResult.Model is CheckoutPaymentMethodModel paymentMethodModel &&
                                 paymentMethodModel.PaymentMethods?.Count > 0)
                             {
                                 foreach (var paymentMethod in paymentNames)
