@@ -65,8 +65,8 @@ namespace Nop.Plugin.Shipping.BoxNow.Controllers
             BoxNowSettings                                   boxNowSettings, ISettingService settingService, INotificationService notificationService, IWebHelper webHelper, IShippingZoneService shippingZoneService, ICountryService countryService)
         {
             _workContext                  = workContext;
-            this. _checkoutAttributeService = checkoutAttributeService;
-            this. _genericAttributeService = genericAttributeService;
+            _checkoutAttributeService = checkoutAttributeService;
+            _genericAttributeService = genericAttributeService;
             _boxNowService                = boxNowService;
             _orderService                 = orderService;
             _addressService               = addressService;

@@ -554,7 +554,6 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
         private async Task<List<BoxNowItem>> GetShippmentItems(int shippmentId, int compartmentSize)
         {
             var shipmentItems = await _shipmentService.GetShipmentItemsByShipmentIdAsync(shippmentId);
-            List<OrderItem> orderItems = new List<OrderItem>();
             var boxnowitem = new BoxNowItem();
             decimal price =0;
             decimal weight = 0;

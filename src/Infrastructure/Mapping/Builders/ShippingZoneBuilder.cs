@@ -6,7 +6,7 @@ using Nop.Data.Migrations;
 namespace Nop.Plugin.Shipping.BoxNow.Infrastructure.Mapping.Builders
 {
     /// <summary>
-    /// Represents a ShippingZonesProvider entity builder
+    /// Represents a BoxNowShippingZone entity builder
     /// </summary>
    public class ShippingZoneBuilder : NopEntityBuilder<BoxNowShippingZone>
     {
