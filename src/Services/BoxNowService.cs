@@ -254,9 +254,9 @@ namespace Nop.Plugin.Shipping.BoxNow.Services
                 {
                     // Only a 400 error body is parsed and turned into a result; any other status
                     // gives null.
-                    var deliveryResults = response.StatusCode == HttpStatusCode.BadRequest ? JsonSerializer.Deserialize<ResponseErrorDto>(response.Content) : null;
                     if (response.StatusCode == HttpStatusCode.BadRequest)
                     {
+                        var deliveryResults = JsonSerializer.Deserialize<ResponseErrorDto>(response.Content);
                         return new BoxNowDeliveryResult
                         {
                             Success = false,
